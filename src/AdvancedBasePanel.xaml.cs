@@ -16,7 +16,17 @@ namespace AutomapServerGUI
         AutomapServerATL                _AutomapServer = null;
         AutomapEnumerator               _ClientEnumerator = null;
 
-        public AutomapServerATL     AutomapServer    { get { return (_AutomapServer); } }
+        public AutomapServerATL AutomapServer
+        {
+            get { return (_AutomapServer); }
+            set
+            {
+                _AutomapServer = value;
+                _ClientEnumerator = _AutomapServer.GetClientEnumerator() as AutomapEnumerator;
+                _ClientEnumerator.ListChanged += _ClientEnumerator_ListChanged;
+                UpdatePanel();
+            }
+        }
 
         private void ClientListUpdate(Object sender)
         {

@@ -12,6 +12,17 @@ using Hardcodet.Wpf.TaskbarNotification;
 namespace AutomapServerGUI
 {
 	/// <summary>
+	/// How the program was started; App.OnStartup picks it from the command line.
+	/// </summary>
+	public enum RunMode
+	{
+		RunSilent,
+		RunSetup,
+		RunNormal,
+		RunSetupWizard
+	}
+
+	/// <summary>
 	/// Carries the two values that follow "-elevate -setupwizard" on the command line through to
 	/// the setup wizard on the Software Setup tab.
 	/// </summary>

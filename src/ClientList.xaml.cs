@@ -27,12 +27,31 @@ namespace AutomapServerGUI
 
 		#region Accessors
 
-		public AutomapServerATLLib.AutomapServerATL AutomapServer { get { return _AutomapServer; } }
+		public AutomapServerATLLib.AutomapServerATL AutomapServer
+		{
+			get { return _AutomapServer; }
+			set
+			{
+				_AutomapServer = value;
+				_ClientEnumerator = _AutomapServer.GetClientEnumerator() as AutomapServerATLLib.AutomapEnumerator;
+				_ClientEnumerator.ListChanged += _ClientEnumerator_ListChanged;
+				_AutomapServer.PreferenceChanged += _AutomapServer_PreferenceChanged;
+				ClientListUpdate(this);
+			}
+		}
 
 		#endregion
 
 		private void _AutomapServer_PreferenceChanged(int ePreferenceType, int PreferenceValue)
 		{
+		}
+
+		private void Disconnect()
+		{
+			if (_ClientEnumerator != null)
+				_ClientEnumerator.ListChanged -= _ClientEnumerator_ListChanged;
+			if (_AutomapServer != null)
+				_AutomapServer.PreferenceChanged -= _AutomapServer_PreferenceChanged;
 		}
 
 		public ClientList()

@@ -24,6 +24,12 @@ namespace AutomapServerGUI
         public AutomapEnumerator DeviceEnumerator
         {
             get { return _DeviceEnumerator; }
+            set
+            {
+                _DeviceEnumerator = value;
+                _DeviceEnumerator.ListChanged += _DeviceEnumerator_DeviceListChanged;
+                DeviceListUpdate(this);
+            }
         }
 
       

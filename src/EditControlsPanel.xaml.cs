@@ -6,7 +6,17 @@ namespace AutomapServerGUI
     {
         private AutomapServerATLLib.AutomapServerATL _AutomapServer;
         public AutomapServerATLLib.AutomapServerATL AutomapServer
-        {            get { return _AutomapServer; }        }
+        {
+            get { return _AutomapServer; }
+            set
+            {
+                _AutomapServer = value;
+                _AutomapServer.ShowEditPanel += _AutomapServer_ShowEditPanel;
+                _AutomapServer.EditMappingParameterChanged += _AutomapServer_EditMappingParameterChanged;
+                _AutomapServer.EditMappingParameterSelectionChanged += _AutomapServer_EditMappingParameterSelectionChanged;
+                _AutomapServer.EditMappingParameterListChanged += _AutomapServer_EditMappingParameterListChanged;
+            }
+        }
         /// <summary>
         /// A nonzero bShow expands. IsExpanded is written only when it changes, so no redundant
         /// expand or collapse events fire. -1 leaves the tab as it is; 0 is Parameters and 1 is
@@ -188,7 +198,7 @@ namespace AutomapServerGUI
         {
 
             System.Windows.Controls.TextBox ed = sender as System.Windows.Controls.TextBox;
-            if (ed != null)
+            if (ed == null)
                 return;
             UIItemID id = ed.Tag as UIItemID;
             if (id == null)

@@ -23,6 +23,13 @@ namespace AutomapServerGUI
         public AutomapServerATL AutomapServer
         {
             get { return _AutomapServer;  }
+            set
+            {
+                _AutomapServer = value;
+                _AutomapServer.HUDSizeChanged += _AutomapServer_HUDSizeChanged;
+                _AutomapServer.PageChanged += _AutomapServer_PageChanged;
+                _AutomapServer.ShowEditToolbar += _AutomapServer_ShowEditToolbar;
+            }
         }
 
         public EditMappingWindow(int HUDWidth, int HUDHeight)
@@ -75,8 +82,8 @@ namespace AutomapServerGUI
         /// </summary>
         private void CreateWin32Host(Decorator Container)
         {
-            double nHeight = _HUDWidth;
-            double nWidth = _HUDHeight;
+            double nHeight = _HUDHeight;
+            double nWidth = _HUDWidth;
 
             _Win32Host = new Win32Wrap(nWidth, nHeight);
             _Win32Host._Win32HostWindowReady += new Win32Wrap.Win32HostWindowReady(_Win32Host__Win32HostWindowReady);

@@ -54,7 +54,62 @@ namespace AutomapServerGUI
 
 		}
 
-		
+		/// <summary>
+		/// Creates the server, subscribes to it and hands it to the four tabs. The process monitor
+		/// then tells the server which program is in front.
+		/// </summary>
+		private void CreateAutomapServer()
+		{
+			_AutomapServer = new AutomapServerATLLib.AutomapServerATL();
+			_AutomapServer.ShowMainWindow += _AutomapServer_ShowMainWindow;
+			_AutomapServer.GlobalNotification += _AutomapServer_GlobalNotification;
+			_AutomapServer.ShowEditMappingWindow += _AutomapServer_ShowEditMappingWindow;
+
+			PreferencesUI.AutomapServer = _AutomapServer;
+			SoftwareSetupUI.AutomapServer = _AutomapServer;
+			MappingsUI.AutomapServer = _AutomapServer;
+			AboutUI.AutomapServer = _AutomapServer;
+
+			_ProcessMonitor.Tick += new EventHandler(MonitorProcess);
+			_ProcessMonitor.Interval = 1000;
+			_ProcessMonitor.Start();
+		}
+
+		EditMappingWindow _EditMappingWindow;
+
+		/// <summary>
+		/// The first show creates the editor with the HUD size; later calls only show or hide it.
+		/// </summary>
+		private void ShowEditMappingWindow(int bShow, int nWidth, int nHeight)
+		{
+			if (!Convert.ToBoolean(bShow))
+			{
+				if (_EditMappingWindow != null)
+					_EditMappingWindow.Hide();
+				return;
+			}
+
+			if (_EditMappingWindow == null)
+			{
+				_EditMappingWindow = new EditMappingWindow(nWidth, nHeight);
+				_EditMappingWindow.AutomapServer = _AutomapServer;
+				_EditMappingWindow._EditMappingWindowReady += new EditMappingWindow.EditMappingWindowReady(_EditMappingWindow__EditMappingWindowReady);
+			}
+			_EditMappingWindow.Show();
+			_EditMappingWindow.Activate();
+		}
+
+		private void _AutomapServer_ShowEditMappingWindow(int bShow, int nWidth, int nHeight)
+		{
+			Dispatcher.BeginInvoke(new Action<int, int, int>(ShowEditMappingWindow), bShow, nWidth, nHeight);
+		}
+
+		private void _EditMappingWindow__EditMappingWindowReady(object sender)
+		{
+			// The server draws its HUD into the native window that the editor hosts
+			_AutomapServer.SetHUDWindow(_EditMappingWindow._Win32Host.Handle);
+		}
+
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
 			App App = Application.Current as App;

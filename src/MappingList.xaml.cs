@@ -36,7 +36,14 @@ namespace AutomapServerGUI
         public AutomapServerATL AutomapServer
         {
             get { return _AutomapServer; }
-            set { _AutomapServer = value; }
+            set
+            {
+                _AutomapServer = value;
+                _ClientEnumerator = _AutomapServer.GetClientEnumerator() as AutomapEnumerator;
+                _MappingEnumerator = _AutomapServer.GetMappingEnumerator() as AutomapEnumerator;
+                _ClientEnumerator.ListChanged += _ClientEnumerator_ListChanged;
+                _MappingEnumerator.ListChanged += _MappingEnumerator_ListChanged;
+            }
         }
 
         // enumerator tracking the mappings
@@ -203,6 +210,14 @@ namespace AutomapServerGUI
             InitializeComponent();
         }
         
+        private void Disconnect()
+        {
+            if (_ClientEnumerator != null)
+                _ClientEnumerator.ListChanged -= _ClientEnumerator_ListChanged;
+            if (_MappingEnumerator != null)
+                _MappingEnumerator.ListChanged -= _MappingEnumerator_ListChanged;
+        }
+
         public static void DisconnectAll()
         {
             foreach (MappingList ml in _MappingLists)

@@ -12,6 +12,14 @@ using System.Windows.Input;
 namespace AutomapServerGUI
 {
     /// <summary>
+    /// Lets the setup panel refresh the plug-in lists once the setup wizard has closed.
+    /// </summary>
+    public interface IPluginlistUI
+    {
+        void Refresh();
+    }
+
+    /// <summary>
     /// Interaction logic for PluginList.xaml
     /// </summary>
     public partial class PluginList : UserControl, IPluginlistUI
@@ -63,7 +71,14 @@ namespace AutomapServerGUI
         private AutomapEnumerator PluginEnumerator
         {
             get { return _PluginEnumerator; }
-            set { _PluginEnumerator = value; }
+            set
+            {
+                if (_PluginEnumerator != null)
+                    _PluginEnumerator.ListChanged -= _PluginEnumerator_ListChanged;
+                _PluginEnumerator = value;
+                _PluginEnumerator.ListChanged += _PluginEnumerator_ListChanged;
+                UpdatePluginList(true);
+            }
         }
 
         private void UpdatePluginList(bool UpdateSelection)

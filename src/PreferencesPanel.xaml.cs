@@ -19,6 +19,15 @@ namespace AutomapServerGUI
         public AutomapServerATL AutomapServer
         {
             get { return _AutomapServer; }
+            set
+            {
+                _AutomapServer = value;
+                _DeviceEnumerator = _AutomapServer.GetDeviceEnumerator() as AutomapEnumerator;
+                // The combo fills itself from the enumerator before the focus device is selected
+                DevicesComboUI.DeviceEnumerator = _DeviceEnumerator;
+                _DeviceEnumerator.ListChanged += _DeviceEnumerator_ListChanged;
+                UpdatePrefs();
+            }
         }
 
 

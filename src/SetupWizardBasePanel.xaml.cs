@@ -110,6 +110,13 @@ namespace AutomapServerGUI
         public AutomapServerATL AutomapServer
         {
             get { return _AutomapServer; }
+            set
+            {
+                _AutomapServer = value;
+                _DeviceEnumerator = _AutomapServer.GetDeviceEnumerator() as AutomapEnumerator;
+                _DeviceEnumerator.ListChanged += _DeviceEnumerator_ListChanged;
+                DeviceListUpdate(this);
+            }
         }
 
         private void _DeviceEnumerator_ListChanged()

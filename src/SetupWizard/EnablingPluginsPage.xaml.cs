@@ -65,6 +65,19 @@ namespace AutomapServerGUI.SetupWizard
         }
 
         /// <summary>
+        /// Continue and Back stay off until OnPluginWrapCompleted turns them on again.
+        /// </summary>
+        private void WrapPlugins()
+        {
+            _PluginManager.PluginWrapProgress += _PluginManager_PluginWrapProgress;
+            _PluginManager.PluginWrapCompleted += _PluginManager_PluginWrapCompleted;
+
+            if (_WizardButtonStatus != null) _WizardButtonStatus.EnableContinueBack(false);
+
+            _PluginManager.WrapPlugins(AutomapUtils.DAWIDToPluginType(_DAWID));
+        }
+
+        /// <summary>
         /// This may be called off the UI thread. WPF controls may only be changed on their own
         /// thread, so the work is queued on the dispatcher.
         /// </summary>

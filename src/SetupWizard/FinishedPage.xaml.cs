@@ -143,6 +143,13 @@ namespace AutomapServerGUI.SetupWizard
             }
 
         }
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            DAWImage.Source = AutomapUtils.GetIconForDAW(_DAWID, _AutomapServer);
+            _ClientEnumerator.ListChanged += _ClientEnumerator_ListChanged;
+            UpdateDisplayStatus(this);
+        }
+
         private void _ClientEnumerator_ListChanged()
         {
             // The list change may arrive off the UI thread, so the refresh is queued on the

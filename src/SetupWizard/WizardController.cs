@@ -176,7 +176,7 @@ namespace AutomapServerGUI.SetupWizard
             _Pages.Add(EnablingWizardPage);
         }
 
-        private bool DAWNeedsWrapping(string DAWID, string HardwareID)
+        internal static bool DAWNeedsWrapping(string DAWID, string HardwareID)
         {
             switch (DAWID)
             {

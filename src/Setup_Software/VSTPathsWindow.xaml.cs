@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Forms;
 using AutomapServerATLLib;
-using AutomapServerGUI.DAWcontrols;
 
 
 
