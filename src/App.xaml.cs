@@ -505,6 +505,7 @@ public partial class App : Application, ISingleInstanceApp
 		}
 	
 		AutomapServer.EditMapping(Mapping, DeviceIndex);
+		e.Handled = true;
 	}
 
 	void OnSoftwareSetupClick(object sender, RoutedEventArgs e)

@@ -514,7 +514,7 @@ namespace AutomapServerATLLib
             }
 
             _MIDIChannelEnables = Enumerable.Repeat(1, 16).ToArray();
-            _PluginManager = new PluginManagerATL();
+            _PluginManager = new PluginManagerATL(root.Elements("NativePlugins").Elements("Plugin").Select(p => p.Value));
             _FrontProcess = "";
             _PageCount = 1;
             _CurrentPage = 1;

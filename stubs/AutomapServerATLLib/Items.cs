@@ -150,11 +150,13 @@ namespace AutomapServerATLLib
 
         private string _Name;
         private string _Path;
+        private bool _SDKSupported;
 
-        internal AutomapPluginATL(string name, string path)
+        internal AutomapPluginATL(string name, string path, bool sdkSupported)
         {
             _Name = name;
             _Path = path;
+            _SDKSupported = sdkSupported;
         }
 
         public string GetName()
@@ -190,10 +192,9 @@ namespace AutomapServerATLLib
             }
         }
 
-        // No plug-in has built-in support in this stand-in's world.
         public int IsSDKSupported()
         {
-            return 0;
+            return _SDKSupported ? 1 : 0;
         }
     }
 }

@@ -12,12 +12,15 @@ namespace AutomapServerATLLib
         // One enumerator per PluginType, created on first use and handed out again.
         private AutomapEnumerator[] _Enumerators = new AutomapEnumerator[5];
         private volatile bool _CancelWrap;
+        // Names of the plug-ins that have built-in support, compared without regard to case.
+        private HashSet<string> _NativePlugins;
 
         public event Action<int, string> PluginWrapProgress;
         public event Action<int> PluginWrapCompleted;
 
-        internal PluginManagerATL()
+        internal PluginManagerATL(IEnumerable<string> nativePlugins)
         {
+            _NativePlugins = new HashSet<string>(nativePlugins, StringComparer.OrdinalIgnoreCase);
         }
 
         public void AddVSTPath(string path)
@@ -169,7 +172,8 @@ namespace AutomapServerATLLib
                     string fullPath = Path.GetFullPath(file);
                     if (found.Add(fullPath))
                     {
-                        plugins.Add(new AutomapPluginATL(Path.GetFileNameWithoutExtension(fullPath), fullPath));
+                        string name = Path.GetFileNameWithoutExtension(fullPath);
+                        plugins.Add(new AutomapPluginATL(name, fullPath, _NativePlugins.Contains(name)));
                     }
                 }
             }
