@@ -545,6 +545,7 @@ public partial class App : Application, ISingleInstanceApp
 		{
 			_TimerCount = 0;
 			// Flash the icon a couple of times to notify user the apps been minimized
+			_Timer.Tick -= _Timer_Tick;
 			_Timer.Tick += _Timer_Tick;
 			_Timer.Interval = new TimeSpan(0, 0, 0, 0, 200);
 			_Timer.Start();

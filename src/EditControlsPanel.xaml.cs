@@ -206,7 +206,7 @@ namespace AutomapServerGUI
             if (id.IsFloat)
             {
                 float fVal;
-                if (!float.TryParse(e.Text, out fVal) &&(e.Text != "-"))
+                if (!float.TryParse(e.Text, out fVal) &&(e.Text != "-") && (e.Text != System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))
                 {
                     e.Handled = true;
                     return;
@@ -554,9 +554,10 @@ namespace AutomapServerGUI
 
         void OnClearAssignment(object sender, System.Windows.RoutedEventArgs e)
         {
-            // Sends a fixed keystroke with no modifier flags. This handler does not call
-            // UpdateAll, so the shortcut box is not refreshed here.
+            // Sends a fixed keystroke with no modifier flags, then rereads the panel as a set
+            // keystroke does.
             _AutomapServer.SetKeystroke(8, 8, 0, 14);
+            UpdateAll();
         }
 
         /// <summary>

@@ -182,14 +182,14 @@ namespace AutomapServerGUI
         {
             if (_AutomapServer != null)
             {
-                // Exceptions from the server call are discarded so a failed command does not
-                // propagate out of the UI handler.
+                // A failed server call is shown to the user rather than thrown out of the UI handler.
                 try
                 {
                     _AutomapServer.InvokeCommand((int)Command);
                 }
                 catch 
                 {
+                    MessageBox.Show("The command " + Command + " could not be completed");
                 }
             }
         }

@@ -157,8 +157,18 @@ namespace AutomapServerGUI
 				//Get full process name
 				if (_AutomapServer != null)
 				{
-					Process p = Process.GetProcessById(activeProcId);
-					_AutomapServer.SetFrontProcessInfo(p.ProcessName);
+					// The process may exit before it is looked up; that tick then sends nothing.
+					try
+					{
+						Process p = Process.GetProcessById(activeProcId);
+						_AutomapServer.SetFrontProcessInfo(p.ProcessName);
+					}
+					catch (ArgumentException)
+					{
+					}
+					catch (InvalidOperationException)
+					{
+					}
 				}
 			}
 		}

@@ -89,34 +89,40 @@ namespace AutomapServerGUI
             _InUpdate = true;
             
 
-            // The list is rebuilt from scratch each time, so the ListView selection is lost.
-            _MappingCollection.Clear();
-
-            for (int i = 0; i < _MappingEnumerator.GetCount(); i++)
+            // The flag is cleared even when a server call throws, so later rebuilds still run.
+            try
             {
-                // get the mapping and put it in the list if the device supports it
-                AutomapMapping mapping = _MappingEnumerator.GetItem(i) as AutomapMapping;
-                if (mapping != null)
+                // The list is rebuilt from scratch each time, so the ListView selection is lost.
+                _MappingCollection.Clear();
+
+                for (int i = 0; i < _MappingEnumerator.GetCount(); i++)
                 {
-                    bool SupportsMapping = false;
-                    // With no device selected, nothing counts as supported and the list ends up
-                    // empty.
-                    if (_SelDevice != null)
+                    // get the mapping and put it in the list if the device supports it
+                    AutomapMapping mapping = _MappingEnumerator.GetItem(i) as AutomapMapping;
+                    if (mapping != null)
                     {
-                        // A failing COM call is treated as unsupported, so one bad mapping only
-                        // drops that row.
-                        try
+                        bool SupportsMapping = false;
+                        // With no device selected, nothing counts as supported and the list ends up
+                        // empty.
+                        if (_SelDevice != null)
                         {
-                            SupportsMapping = Convert.ToBoolean(_AutomapServer.DeviceSupportsClientType(_SelDevice, mapping));               
-                          }catch{}
-                    }
+                            // A failing COM call is treated as unsupported, so one bad mapping only
+                            // drops that row.
+                            try
+                            {
+                                SupportsMapping = Convert.ToBoolean(_AutomapServer.DeviceSupportsClientType(_SelDevice, mapping));               
+                              }catch{}
+                        }
                 
-                    if (SupportsMapping)
-                        _MappingCollection.Add(new MappingATLWrap() { AutomapMapping = mapping });
+                        if (SupportsMapping)
+                            _MappingCollection.Add(new MappingATLWrap() { AutomapMapping = mapping });
+                    }
                 }
             }
-
-            _InUpdate = false;
+            finally
+            {
+                _InUpdate = false;
+            }
         }
         private void OnSelChanged(object sender, SelectionChangedEventArgs e)
         {

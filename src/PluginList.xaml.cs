@@ -273,9 +273,9 @@ namespace AutomapServerGUI
         private void StoreSelectionState(CheckBox BoxClicked)
         {
             _SelectedIndices.Clear();
-            // With one row selected, the clicked checkbox may sit in a different row than the
-            // selected one. So the clicked row is recorded, found by walking up from the checkbox.
-            if (PluginListView.SelectedItems.Count == 1)
+            // With one row or none selected, the clicked checkbox may sit in a different row than
+            // the selected one. So the clicked row is recorded, found by walking up from the checkbox.
+            if (PluginListView.SelectedItems.Count < 2)
             {
                 Border bdr = null;
                 ListViewItem lvItem = null;

@@ -43,6 +43,7 @@ namespace AutomapServerGUI.SetupWizard
         public bool LoadRTF(string RTFFile)
         {
             Mouse.OverrideCursor = Cursors.Wait;
+            bool Loaded = false;
 
             if (File.Exists(RTFFile)) 
             {
@@ -55,6 +56,7 @@ namespace AutomapServerGUI.SetupWizard
                     {
                         oTextRange.Load(oFileStream, DataFormats.Rtf);
                     }
+                    Loaded = true;
                 }
                 catch
                 {
@@ -69,7 +71,7 @@ namespace AutomapServerGUI.SetupWizard
             }
 
             Mouse.OverrideCursor = null;
-            return true;
+            return Loaded;
         }
 	}
 }
