@@ -152,7 +152,7 @@ namespace AutomapServerGUI
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action<object>(ClientListUpdate), this);
 		}
 
-        private void OnSelectonChanged(object sender, SelectionChangedEventArgs e)
+        private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ListViewItem item = DAWListView.SelectedItem as ListViewItem;
 

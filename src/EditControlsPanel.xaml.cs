@@ -283,7 +283,7 @@ namespace AutomapServerGUI
             MaxLabel.Tag = new UIItemID() { ControlValueType = AutomapServerATLLib.PreferenceType.Pref_MaxLabel, ControlShowType = AutomapServerATLLib.PreferenceType.Pref_ShowMax };
             MaxTextBox.Tag = new UIItemID() { ControlValueType = AutomapServerATLLib.PreferenceType.Pref_MaxInput, ControlShowType = AutomapServerATLLib.PreferenceType.Pref_ShowMax, IsFloat = true };
 
-            QuertyShortcutTextBox.Tag = new UIItemID() { ControlValueType = AutomapServerATLLib.PreferenceType.Pref_Keystroke, ControlShowType = AutomapServerATLLib.PreferenceType.Pref_Keystroke };
+            QwertyShortcutTextBox.Tag = new UIItemID() { ControlValueType = AutomapServerATLLib.PreferenceType.Pref_Keystroke, ControlShowType = AutomapServerATLLib.PreferenceType.Pref_Keystroke };
         }
 
         private void OnLoaded(object sender, System.Windows.RoutedEventArgs e)
@@ -402,7 +402,7 @@ namespace AutomapServerGUI
             // A non-empty keystroke hides the mode and To controls, overriding the visibility the
             // loop just set.
             _AutomapServer.GetPreference(System.Convert.ToInt32(AutomapServerATLLib.PreferenceType.Pref_Keystroke), out sVal);
-            QuertyShortcutTextBox.Text = sVal;
+            QwertyShortcutTextBox.Text = sVal;
             if(sVal.Length >0) // for keystroke visible
             {
                 ModeLabel.Visibility = ModeComboBox.Visibility = System.Windows.Visibility.Hidden;
@@ -475,7 +475,7 @@ namespace AutomapServerGUI
         /// </summary>
         bool IgnoreKey(System.Windows.Input.KeyEventArgs e)
         {
-            if (e.OriginalSource != QuertyShortcutTextBox)
+            if (e.OriginalSource != QwertyShortcutTextBox)
                 return true;
 
             if (e.IsRepeat)   //****  don't respond if key is being held down

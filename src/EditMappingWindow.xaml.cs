@@ -153,7 +153,7 @@ namespace AutomapServerGUI
                 _AutomapServer.ShowMappingWindow(0);
         }
 
-        private void CommandBindingFileOperaton_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
+        private void CommandBindingFileOperation_CanExecute(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
         {
             // Every bound command is always enabled; DoCommand does nothing while there is no
             // server.

@@ -173,7 +173,7 @@ namespace AutomapServerGUI
 
         private void OnEnableClick(object sender, RoutedEventArgs e)
         {
-            bool bElevatedAutomapGotIntalled = false;
+            bool bElevatedAutomapGotInstalled = false;
             CheckBox Box = sender as CheckBox;
             if(Box == null)
             {
@@ -199,14 +199,14 @@ namespace AutomapServerGUI
                 PluginType = this.PluginType;
                 Mouse.OverrideCursor = null;
                 RestoreSelectionState();
-                bElevatedAutomapGotIntalled = true;
+                bElevatedAutomapGotInstalled = true;
             }
 
             PluginManagerATL LocalPluginManager = _AutomapServer.GetPluginManager() as PluginManagerATL;
             // A lone checkbox click already changed that row's Enabled through the binding, so
             // only a reload is needed. Right after elevation, the else branch runs even for one
             // row: the click happened before the elevated server existed.
-            if (PluginListView.SelectedItems.Count < 2 && bElevatedAutomapGotIntalled == false)// if selecting the checkbox then we select only one item
+            if (PluginListView.SelectedItems.Count < 2 && bElevatedAutomapGotInstalled == false)// if selecting the checkbox then we select only one item
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 LocalPluginManager.RefreshPlugins((int)_PluginType);

@@ -201,13 +201,13 @@ namespace AutomapServerGUI
 
         private void ShowSetupWizard(string DAWID, string HardwareID)
         {
-            AutomapServerATL ServerString = AutomapServer;
+            AutomapServerATL WizardServer = AutomapServer;
             // On systems with UAC the wizard gets a newly launched elevated server instead of this
             // panel's. If that launch returns null, no wizard is shown.
             if (AutomapUtils.OSSupportsUAC())
             {
-                ServerString = AutomapUtils.LaunchElevatedAutomapServer();
-                if (ServerString == null)
+                WizardServer = AutomapUtils.LaunchElevatedAutomapServer();
+                if (WizardServer == null)
                 {
                     return;
                 }
@@ -215,7 +215,7 @@ namespace AutomapServerGUI
 
             SetupWizardDialog wizard = new SetupWizardDialog();
             wizard.DAWID = DAWID;
-            wizard.AutomapServer = ServerString;
+            wizard.AutomapServer = WizardServer;
             wizard.HardwareID = HardwareID;
             wizard.Owner = Application.Current.MainWindow;
             // While the wizard runs, the main window is hidden and the app is kept in modal state.

@@ -56,11 +56,11 @@ namespace AutomapServerGUI.SetupWizard
 
             AutomapEnumerator PluginEnumerator = _AutomapServer.GetPluginEnumerator(PluginType) as AutomapEnumerator;
 
-            int numclients = PluginEnumerator.GetCount();
+            int numplugins = PluginEnumerator.GetCount();
 
             int n = 0;
 
-            for (int i = 0; i < numclients; i++)
+            for (int i = 0; i < numplugins; i++)
             {
                 AutomapPluginATL plugin = PluginEnumerator.GetItem(i) as AutomapPluginATL;
 

@@ -102,13 +102,13 @@ namespace AutomapServerGUI.SetupWizard
             Page.ProgressText = "Restarting your DAW...";
             _Pages.Add(Page);
 
-            MainWindow MainWindowx = Application.Current.MainWindow as MainWindow;
-            if (MainWindowx == null)
+            MainWindow Main = Application.Current.MainWindow as MainWindow;
+            if (Main == null)
             {
                 return;
             }
             FinishedPage FinishPage = new FinishedPage();
-            FinishPage.AutomapServer = MainWindowx.AutomapServer;
+            FinishPage.AutomapServer = Main.AutomapServer;
             FinishPage.DAWID = DAWID;
             FinishPage.WizardButtonStatus = WizardButtonStatus;
             
