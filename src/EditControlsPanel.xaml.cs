@@ -374,7 +374,7 @@ namespace AutomapServerGUI
                     int nType = (int)iDedit.ControlValueType;
                     if (iDedit.IsFloat)
                     {
-                        System.Convert.ToString(_AutomapServer.GetPreference(nType, out sVal));
+                        _AutomapServer.GetPreference(nType, out sVal);
                         edit.Text = sVal;
                     }
                     else
@@ -414,7 +414,6 @@ namespace AutomapServerGUI
         {
             if (_AutomapServer == null)
                 return;
-            object item = ModeComboBox.SelectedItem;
             _AutomapServer.SetPreference(26, ModeComboBox.SelectedIndex, null);
         }
 
@@ -541,7 +540,7 @@ namespace AutomapServerGUI
             // must be read from SystemKey.
             if (e.Key == System.Windows.Input.Key.System)
                 nKeyCode = System.Windows.Input.KeyInterop.VirtualKeyFromKey(e.SystemKey);
-			int nScanCode = System.Convert.ToInt32(KeyboardHelper.ToScanCode(e)); ;
+			int nScanCode = System.Convert.ToInt32(KeyboardHelper.ToScanCode(e));
             // Holds the low 16 bits of the virtual-key code, which for virtual-key values is the
             // code itself.
             int nDeadChar = (ushort)nKeyCode;

@@ -82,10 +82,7 @@ namespace AutomapServerGUI
         /// </summary>
         private void CreateWin32Host(Decorator Container)
         {
-            double nHeight = _HUDHeight;
-            double nWidth = _HUDWidth;
-
-            _Win32Host = new Win32Wrap(nWidth, nHeight);
+            _Win32Host = new Win32Wrap(_HUDWidth, _HUDHeight);
             _Win32Host._Win32HostWindowReady += new Win32Wrap.Win32HostWindowReady(_Win32Host__Win32HostWindowReady);
 
             Container.Child = _Win32Host;

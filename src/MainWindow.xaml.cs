@@ -146,8 +146,7 @@ namespace AutomapServerGUI
 		private void MonitorProcess(Object myObject, EventArgs myEventArgs)
 		{
 
-			IntPtr activatedHandle = new IntPtr();
-			activatedHandle = GetForegroundWindow();
+			IntPtr activatedHandle = GetForegroundWindow();
 
 			//Get current active window process ID
 			int activeProcId = 0;
@@ -197,12 +196,12 @@ namespace AutomapServerGUI
 			{
 				string PreferenceResult;
 
-                // A false result for preference 5 suppresses every balloon. The result for
-                // preference 31 becomes the timeout in seconds.
-                if (!Convert.ToBoolean(_AutomapServer.GetPreference(5, out PreferenceResult)))
+                // A false display-notifications preference suppresses every balloon. The
+                // notification-length preference becomes the timeout in seconds.
+                if (!Convert.ToBoolean(_AutomapServer.GetPreference((int)AutomapServerATLLib.PreferenceType.preference_DisplayNotifications, out PreferenceResult)))
 					return;
 
-                TimeoutSecs = (int)_AutomapServer.GetPreference(31, out PreferenceResult);
+                TimeoutSecs = _AutomapServer.GetPreference((int)AutomapServerATLLib.PreferenceType.preference_NotificationLength, out PreferenceResult);
 			}
 
 			App App = Application.Current as App;

@@ -57,7 +57,7 @@ namespace AutomapServerGUI
         {
             // The default is false, so wrapping a disabled plug-in raises no change callback at
             // all.
-            FrameworkPropertyMetadata metadata = new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(OnEnabledChanged));
+            FrameworkPropertyMetadata metadata = new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender, new PropertyChangedCallback(OnEnabledChanged));
 
             EnabledProperty = DependencyProperty.Register("Enabled", typeof(bool), typeof(PluginATLWrap), metadata);
         }
@@ -97,11 +97,10 @@ namespace AutomapServerGUI
                             // Only enabling a natively supported plug-in asks first; disabling
                             // never asks. On "No" nothing is sent, and the box stays ticked until
                             // the list reloads.
-                            if (Convert.ToBoolean(plugin._ATLPlugin.IsSDKSupported()) && Convert.ToBoolean(bCanEnable) )
+                            if (Convert.ToBoolean(plugin._ATLPlugin.IsSDKSupported()) && bCanEnable )
                             {
-                                MessageBoxResult Yes = MessageBoxResult.No;
-                                Yes = System.Windows.MessageBox.Show("The plug-in " + plugin.ATLPlugin.GetName() + " has Automap support built in. Do you want to enable it anyway? \r\nOnly choose \"Yes\" if you have sessions that depend on the enabled version, if you were using it in the past", "Plug-in Natively Supported", MessageBoxButton.YesNo);
-                                if(Yes == MessageBoxResult.Yes)
+                                MessageBoxResult Answer = System.Windows.MessageBox.Show("The plug-in " + plugin.ATLPlugin.GetName() + " has Automap support built in. Do you want to enable it anyway? \r\nOnly choose \"Yes\" if you have sessions that depend on the enabled version, if you were using it in the past", "Plug-in Natively Supported", MessageBoxButton.YesNo);
+                                if(Answer == MessageBoxResult.Yes)
                                 {
                                     plugin._ATLPlugin.SetEnabled(Convert.ToInt16(bCanEnable));
                                 }

@@ -105,8 +105,7 @@ namespace AutomapServerGUI
             int PluginCount = _PluginEnumerator.GetCount();
             for (int i = 0; i < PluginCount; i++)
             {
-                object PluginObject = _PluginEnumerator.GetItem(i);
-                AutomapPluginATL PluginInstance = PluginObject as AutomapPluginATL;
+                AutomapPluginATL PluginInstance = _PluginEnumerator.GetItem(i) as AutomapPluginATL;
 
                 if (PluginInstance != null)
                 {

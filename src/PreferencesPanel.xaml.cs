@@ -74,7 +74,7 @@ namespace AutomapServerGUI
             int iCurrent = _AutomapServer.GetPreference((int)prefType, out strDevice);
             if (iCurrent != Value)
             {
-                _AutomapServer.SetPreference((int)prefType, (int)Value, null);
+                _AutomapServer.SetPreference((int)prefType, Value, null);
             }
         }
 

@@ -46,8 +46,7 @@ namespace AutomapServerGUI.SetupWizard
             DAWID = RedirectRTFDAWID(DAWID);
              List<string> FileNames;
 
-            bool RetVal = GetRTFPagesFromXML(PathUtils.GetSetupGuidesConfigFilePath(), DAWID,  HardwareID, out FileNames, true);
-            return RetVal;
+            return GetRTFPagesFromXML(PathUtils.GetSetupGuidesConfigFilePath(), DAWID,  HardwareID, out FileNames, true);
 
 
         }

@@ -1,8 +1,8 @@
 // Stand-in for the control-surface server's COM interop, not the real server.
 namespace AutomapServerATLLib
 {
-    // The GUI reads 5 and 31 by number, and uses 26 (edit mode index) and 27 (edited
-    // parameter) by number too, so no member may take 26 or 27.
+    // The GUI uses 26 (edit mode index) and 27 (edited parameter) by number, so no member
+    // may take 26 or 27.
     public enum PreferenceType
     {
         preference_FocusDevice = 0,
